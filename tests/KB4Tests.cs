@@ -55,7 +55,7 @@ namespace KB4
                 p.StandardInput.Close();
                 string output = p.StandardOutput.ReadToEnd();
                 p.WaitForExit();
-                return (p.ExitCode, output.Replace("\r\n", "\n"));
+                return (p.ExitCode, output);
             }
         }
 
