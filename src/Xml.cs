@@ -73,6 +73,11 @@ namespace KB4
                 while (true)
                 {
                     string str1 = reader.ReadLine();
+                    if (str1 == null)
+                    {
+                        Console.WriteLine("Broken index string!!\n{0}\nIndex:{1}", XmlName, i);
+                        Environment.Exit(1);
+                    }
                     // A line starting with ten dashes ends the entry; the newline added after the
                     // last text line is then dropped.
                     if (str1.Length > 10 && str1.Substring(0, 10) == "----------")
