@@ -9,7 +9,7 @@ namespace KB4
     class Xml
     {
         StreamReader reader;
-        int Numstring;
+        int NumString;
         string XmlName;
         string BinName;
         Table Tbl = new Table();
@@ -21,16 +21,16 @@ namespace KB4
             FileStream fs = new FileStream(XmlName, FileMode.Open, FileAccess.Read);
             BinName = Path.ChangeExtension(xmlName,".bin");
             reader = new StreamReader(fs, Encoding.GetEncoding("utf-8"));
-            ToBIn();
+            ToBin();
             fs.Close();
         }
 
-        public int ToBIn()
+        public int ToBin()
         {
             BinaryWriter writer = new BinaryWriter(new FileStream(BinName, FileMode.Create, FileAccess.Write));
             byte[] pad = { 0x00 };
             // The header line carries the entry count as four digits starting at column 13.
-            try {Numstring = Int32.Parse(reader.ReadLine().Substring(13, 4));}
+            try {NumString = Int32.Parse(reader.ReadLine().Substring(13, 4));}
             catch(FormatException)
             {
                 Console.WriteLine("Broken index string\n{0}",XmlName);
@@ -38,14 +38,14 @@ namespace KB4
             }
             // Skips the line after the header.
             reader.ReadLine();
-            Console.WriteLine(Numstring);
+            Console.WriteLine(NumString);
             // The offset table holds one four-byte int per entry.
-            int offset = Numstring * 4;
+            int offset = NumString * 4;
             MemoryStream ms_index = new MemoryStream();
             BinaryWriter writer_index = new BinaryWriter(ms_index);
-            for (int i = 0; i < Numstring; i++)
+            for (int i = 0; i < NumString; i++)
             {
-                // Each entry's offset counts from the file start: the table of Numstring four-byte
+                // Each entry's offset counts from the file start: the table of NumString four-byte
                 // ints comes first, so with 10 entries the first entry sits at 40.
                 int pos = (int)writer_index.BaseStream.Position + offset;
                 try
