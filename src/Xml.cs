@@ -1,5 +1,4 @@
 using System;
-using System.Linq;
 using System.Text;
 using System.IO;
 using System.Globalization;
@@ -41,13 +40,13 @@ namespace KB4
             Console.WriteLine(NumString);
             // The offset table holds one four-byte int per entry.
             int offset = NumString * 4;
-            MemoryStream ms_index = new MemoryStream();
-            BinaryWriter writer_index = new BinaryWriter(ms_index);
+            MemoryStream ms_strings = new MemoryStream();
+            BinaryWriter writer_strings = new BinaryWriter(ms_strings);
             for (int i = 0; i < NumString; i++)
             {
                 // Each entry's offset counts from the file start: the table of NumString four-byte
                 // ints comes first, so with 10 entries the first entry sits at 40.
-                int pos = (int)writer_index.BaseStream.Position + offset;
+                int pos = (int)writer_strings.BaseStream.Position + offset;
                 try
                 {
                     // Each entry header must carry its own index in columns 1 to 4, in order from
@@ -68,37 +67,37 @@ namespace KB4
                     Console.WriteLine("Broken index string!!\n{0}\nIndex:{1}", XmlName, i);
                     Environment.Exit(1);
                 }
-                string str_t = "";
+                string text = "";
 
                 while (true)
                 {
-                    string str1 = reader.ReadLine();
-                    if (str1 == null)
+                    string line = reader.ReadLine();
+                    if (line == null)
                     {
                         Console.WriteLine("Broken index string!!\n{0}\nIndex:{1}", XmlName, i);
                         Environment.Exit(1);
                     }
                     // A line starting with ten dashes ends the entry; the newline added after the
                     // last text line is then dropped.
-                    if (str1.Length > 10 && str1.Substring(0, 10) == "----------")
+                    if (line.Length > 10 && line.Substring(0, 10) == "----------")
                     {
-                        str_t = str_t.Substring(0, str_t.Length - 1);
+                        text = text.Substring(0, text.Length - 1);
                         break;
                     }
-                    str_t = str_t + str1 + "\n";
+                    text = text + line + "\n";
                 }
 
                 writer.Write(pos);
-                writer_index.Write(EncodeString(str_t,str_t.Length));
+                writer_strings.Write(EncodeString(text,text.Length));
                 // Each encoded entry ends with a zero byte.
-                writer_index.Write(pad);
+                writer_strings.Write(pad);
             }
             // The encoded entries go after the offset table, which is written first entry by
             // entry.
-            writer.Write(ms_index.ToArray());
+            writer.Write(ms_strings.ToArray());
             writer.Flush();
             writer.Close();
-            writer_index.Close();
+            writer_strings.Close();
             return 0;
         }
 
