@@ -15,8 +15,8 @@ namespace KB4
         List<int> Offsets = new List<int>();
         Table Tbl = new Table();
         int NumString;
-        uint Uvar;
-        int Ivar;
+        uint Code;
+        int LowByte;
         public Bin(string filename)
         {
             FileStream fs = new FileStream(filename, FileMode.Open, FileAccess.Read);
@@ -70,18 +70,18 @@ namespace KB4
             // This text is returned for codes from 0xC8 through 0xEE only when no branch below
             // assigns a value.
             string ch = "iooio";
-            Uvar = reader.ReadByte();
-            if (Uvar == 0x00)
+            Code = reader.ReadByte();
+            if (Code == 0x00)
             {
                 Start = false;
                 return "\n----------------------------------------\n";
             }
-            if (Uvar < 0xC8)
-                ch = Tbl.Index[Uvar - 1];
-            if (0xEE < Uvar)
+            if (Code < 0xC8)
+                ch = Tbl.Index[Code - 1];
+            if (0xEE < Code)
             {
                 string x;
-                switch (Uvar)
+                switch (Code)
                 {
                     case 0xEF:
                         x = "<EF/>";
@@ -132,19 +132,19 @@ namespace KB4
 
                     default:
                         x = "<unk>";
-                        Console.WriteLine("{0,0:X2}", Uvar);
+                        Console.WriteLine("{0,0:X2}", Code);
                         // Processing pauses on an unknown control code until Enter is pressed.
                         Console.ReadLine();
                         break;
                 }
                 return x;
             }
-            if (0xC7 < Uvar)
+            if (0xC7 < Code)
             {
-                Ivar = reader.ReadByte();
+                LowByte = reader.ReadByte();
                 // Double-byte codes count from 51000. For example, 0xC8 0x05 gives 51205, which
                 // becomes 205 and selects entry 204.
-                uint val = (uint)(Uvar * 256 + (byte)Ivar) - 51000;
+                uint val = Code * 256 + (byte)LowByte - 51000;
 
                 try
                 {
@@ -153,7 +153,7 @@ namespace KB4
                 catch (Exception)
                 {
                     // Codes with no table entry are kept as hex tags holding both bytes.
-                    ch = string.Format("<{0,0:X2}{1,0:X2}/>", Uvar, Ivar);
+                    ch = string.Format("<{0,0:X2}{1,0:X2}/>", Code, LowByte);
                 }
             }
             return ch;
