@@ -18,12 +18,12 @@ namespace KB4
             // Any option other than these two does nothing, and nothing is printed.
             if (option == "-bin")
             {
-                Bin ENG = new Bin(filename);
+                new Bin(filename);
                 Console.WriteLine("Done!");
             }
             if (option == "-xml")
             {
-                Xml ENG = new Xml(filename);
+                new Xml(filename);
                 Console.WriteLine("Done!");
             }
         }
